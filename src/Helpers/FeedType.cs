@@ -1,0 +1,8 @@
+namespace MvcLiteBlog.Helpers
+{
+    internal enum FeedType
+    {
+        RSS,
+        ATOM
+    }
+}

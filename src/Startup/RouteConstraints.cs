@@ -59,3 +59,15 @@ namespace MvcLiteBlog.Startup {
         }
     }
 }
+
+namespace MvcLiteBlog.Startup {
+    /// <summary>
+    /// Category route constraint: the id must be an existing category
+    /// </summary>
+    public class CategoryConstraint : IRouteConstraint {
+        public bool Match(HttpContextBase httpContext, Route route, string parameterName, RouteValueDictionary values, RouteDirection routeDirection) {
+            string id = Convert.ToString(values[parameterName]);
+            return Helpers.IocHelper.Resolve<LiteBlog.Components.Contracts.ICategoryComp>().Get(id) != null;
+        }
+    }
+}

@@ -3,11 +3,14 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Security.Principal;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Routing;
+using System.Web.Script.Serialization;
+using LiteBlog.Common.Entities;
 using System.Web.Security;
 using LiteBlog.Components;
 using LiteBlog.Components.Contracts;
@@ -29,7 +32,7 @@ namespace MvcLiteBlog.Tests
     public abstract class BlogTest
     {
         private static readonly Dictionary<string, object> Application = new Dictionary<string, object>();
-        protected HttpResponseBase Response;
+        protected HttpContextBase Context;
 
         protected BlogTest()
         {
@@ -123,7 +126,6 @@ namespace MvcLiteBlog.Tests
             response.Setup(r => r.Cookies).Returns(new HttpCookieCollection());
             response.Setup(r => r.Output).Returns(new StringWriter());
             response.Setup(r => r.ApplyAppPathModifier(It.IsAny<string>())).Returns((string path) => path);
-            Response = response.Object;
 
             var application = new Mock<HttpApplicationStateBase>();
             application.Setup(a => a[It.IsAny<string>()]).Returns((string key) => Application[key]);
@@ -136,8 +138,12 @@ namespace MvcLiteBlog.Tests
             context.Setup(c => c.Session).Returns((HttpSessionStateBase)null);
             context.Setup(c => c.User).Returns(new GenericPrincipal(new GenericIdentity(user ?? string.Empty), new string[0]));
             request.Setup(r => r.IsAuthenticated).Returns(user != null);
+            Context = context.Object;
 
+            // MvcHandler drops the optional route values that the URL leaves out
             RouteData routeData = RouteTable.Routes.GetRouteData(context.Object);
+            foreach (string key in routeData.Values.Where(v => v.Value == UrlParameter.Optional).Select(v => v.Key).ToList())
+                routeData.Values.Remove(key);
             var requestContext = new RequestContext(context.Object, routeData);
             var controller = (Controller)new Factory().Create(requestContext);
 
@@ -147,6 +153,35 @@ namespace MvcLiteBlog.Tests
                 .SetValue(controller.ActionInvoker, invoker);
             ((IController)controller).Execute(requestContext);
             return invoker.Result;
+        }
+
+        protected const string News = "[{\"CatID\":\"news\",\"Name\":\"News\"}]";
+
+        /// <summary>
+        /// Publishes a new post as the author does from the compose screen
+        /// </summary>
+        protected ActionResult Publish(string title, string time = "2026-12-01 10:00", string categories = "[]", string url = "/Post/Publish", string draftId = "", string fileId = "")
+        {
+            return Post(url, new NameValueCollection { { "Title", title }, { "Contents", "<p>" + title + "</p>" }, { "Time", time }, { "Type", "New" },
+                { "FileID", fileId }, { "DraftID", draftId }, { "Categories", categories }, { "OldCategories", "[]" }, { "Documents", "[]" } });
+        }
+
+        protected ActionResult CreateCategory(string name)
+        {
+            return Post("/Category/Create", new NameValueCollection { { "Name", name } });
+        }
+
+        /// <summary>
+        /// The posts a knockout page binds
+        /// </summary>
+        protected static List<Post> Posts(ActionResult result)
+        {
+            return new JavaScriptSerializer().Deserialize<List<Post>>((string)((ViewResult)result).ViewBag.Json);
+        }
+
+        protected static string ViewName(ActionResult result)
+        {
+            return ((ViewResultBase)result).ViewName;
         }
 
         protected static T Model<T>(ActionResult result)

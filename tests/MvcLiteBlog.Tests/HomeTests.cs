@@ -1,8 +1,4 @@
-using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.Web.Mvc;
-using LiteBlog.Common.Entities;
-using MvcLiteBlog.Controllers;
 using Xunit;
 
 namespace MvcLiteBlog.Tests
@@ -12,16 +8,13 @@ namespace MvcLiteBlog.Tests
         [Fact]
         public void StartupRoutesHomeAndCategoriesThroughTheFactory()
         {
-            var home = (ViewResult)Get("/");
-            Assert.Equal("[]", home.ViewBag.Json);
+            Assert.Equal("[]", ((ViewResult)Get("/")).ViewBag.Json);
 
-            Post("/Category/Create", new NameValueCollection { { "Name", "News" } });
-            var category = (ViewResult)Get("/news");
-            Assert.Equal("News", category.ViewBag.CategoryName);
+            CreateCategory("News");
+            Assert.Equal("News", ((ViewResult)Get("/news")).ViewBag.CategoryName);
 
-            var notFound = (ViewResult)Get("/no/such/thing/here");
-            Assert.Equal("PageNotFound", notFound.ViewName);
-            Assert.Equal(404, Response.StatusCode);
+            Assert.Equal("PageNotFound", ViewName(Get("/no/such/thing/here")));
+            Assert.Equal(404, Context.Response.StatusCode);
         }
     }
 }

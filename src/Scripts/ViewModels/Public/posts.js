@@ -14,7 +14,7 @@ function PostsViewModel(posts, categoryId) {
 // A post with its comments and the form for a new comment
 function PostViewModel(post) {
     var self = this;
-    self.post = post;
+    self.posts = [post];
     self.comments = ko.observableArray(post.Comments);
     self.name = ko.observable('');
     self.text = ko.observable('');

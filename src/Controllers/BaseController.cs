@@ -44,7 +44,11 @@ namespace MvcLiteBlog.Controllers
             return View();
         }
 
-        [HttpGet, Authorize]
+        /// <summary>
+        /// Not an action of its own: Mono lists a method hidden with "new" beside the hiding
+        /// one, so an action here would be ambiguous with CategoryController.Get
+        /// </summary>
+        [NonAction]
         public virtual ActionResult Get()
         {
             return Json(_component.Get(), JsonRequestBehavior.AllowGet);

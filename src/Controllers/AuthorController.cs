@@ -27,7 +27,9 @@ namespace MvcLiteBlog.Controllers
                 return View(model);
 
             Response.Cookies.Add(FormsAuthentication.GetAuthCookie(model.Name, false));
-            return Redirect(Url.IsLocalUrl(returnUrl) ? returnUrl : Url.Action("Manage", "Post"));
+            if (Url.IsLocalUrl(returnUrl))
+                return Redirect(returnUrl);
+            return RedirectToAction("Manage", "Post");
         }
 
         public ActionResult Logout()

@@ -51,6 +51,8 @@ namespace MvcLiteBlog.Tests
                     // only the machine's, so the test plugs in what Web.config names
                     typeof(Membership).GetField("provider", BindingFlags.NonPublic | BindingFlags.Static)
                         .SetValue(null, new XmlMemProv());
+                    // the application's virtual path, which forms authentication maps its URLs by
+                    AppDomain.CurrentDomain.SetData(".appVPath", "/");
                     StartupHelper.Startup();
                     Application["IsSite"] = false;
                     Application["Site"] = string.Empty;

@@ -22,10 +22,11 @@ namespace LiteBlog.Components
             if (!Directory.Exists(folder))
                 return new List<PostInfo>();
 
+            List<Category> categories = new CategoryComp().Get();
             return Directory.GetFiles(folder, "*.xml").Select(file =>
             {
                 string id = Path.GetFileNameWithoutExtension(file);
-                PostInfo info = PostComp.Read(id).AsPostInfo();
+                PostInfo info = PostComp.Read(id, categories).AsPostInfo();
                 info.FileID = id;
                 return info;
             }).OrderByDescending(p => p.Time).ToList();
@@ -121,14 +122,15 @@ namespace LiteBlog.Components
     public class PostComp : IPostComp
     {
         /// <summary>
-        /// Reads a stored post or draft, with its categories' current names, or null
+        /// Reads a stored post or draft, with its categories' current names, or null. A caller
+        /// that reads many posts hands in the categories, read once.
         /// </summary>
-        internal static DraftPost Read(string id)
+        internal static DraftPost Read(string id, List<Category> categories = null)
         {
             DraftPost post = XmlStore.Load<DraftPost>("Posts/" + id);
             if (post != null)
             {
-                List<Category> categories = new CategoryComp().Get();
+                categories = categories ?? new CategoryComp().Get();
                 post.Categories = (post.Categories ?? new List<Category>())
                     .Select(c => categories.Find(x => x.CatID == c.CatID)).Where(c => c != null).ToList();
                 post.FormattedTime = post.Time.ToString("dd-MMM-yyyy");

@@ -33,9 +33,8 @@ namespace MvcLiteBlog.Filters
             switch (FilterType)
             {
                 case NotFoundFilterType.Post:
-                    PostInfo post = Helpers.IocHelper.Resolve<IBlogComp>().GetPublished()
-                        .Find(p => string.Equals(p.FileID, id, System.StringComparison.OrdinalIgnoreCase));
-                    found = post != null;
+                    PostInfo post = Helpers.IocHelper.Resolve<IBlogComp>().Get(id);
+                    found = post != null && !DraftPost.IsDraft(post.FileID);
                     if (found)
                         values["id2"] = post.FileID;
                     break;

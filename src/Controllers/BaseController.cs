@@ -68,7 +68,7 @@ namespace MvcLiteBlog.Controllers
             return Json(GetResultModel(result, GetMessageParams(model)));
         }
 
-        [Authorize, AjaxExceptionFilter]
+        [HttpPost, Authorize, AjaxExceptionFilter, ValidateAntiForgeryToken]
         public virtual ActionResult Delete(K id)
         {
             T model = _component.Get(id);

@@ -18,7 +18,7 @@ namespace MvcLiteBlog.Controllers {
             _settingsComponent = settingsComp;
         }
 
-        [AjaxExceptionFilter, Authorize]
+        [AjaxExceptionFilter, Authorize, HttpPost, ValidateAntiForgeryToken]
         public ActionResult Approve(string id) {
             string[] ids = id.Split(new[] { ',' });
             foreach (string commentId in ids) {
@@ -30,7 +30,7 @@ namespace MvcLiteBlog.Controllers {
             return Json(model, JsonRequestBehavior.AllowGet);
         }
 
-        [AjaxExceptionFilter, Authorize]
+        [AjaxExceptionFilter, Authorize, HttpPost, ValidateAntiForgeryToken]
         public ActionResult Reject(string id) {
             string[] ids = id.Split(new[] { ',' });
             foreach (string commentId in ids) {
@@ -54,9 +54,7 @@ namespace MvcLiteBlog.Controllers {
         [AllowAnonymous, ValidateInput(false)]
         public override ActionResult Create(Comment comment) {
             // Check whether the current user is the blog author
-            if (User.Identity.IsAuthenticated) {
-                comment.IsAuthor = true; // If the user is logged in they're the author
-            }
+            comment.IsAuthor = User.Identity.IsAuthenticated; // If the user is logged in they're the author
 
             // Set ip and time
             comment.Ip = Request.UserHostAddress;

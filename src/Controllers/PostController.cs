@@ -194,7 +194,8 @@ namespace MvcLiteBlog.Controllers
         /// <param name="id">The id.</param>
         /// <returns></returns>
         [Authorize]
-        [HttpGet]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Unpublish(string id, string title)
         {
             string draftId;
@@ -266,7 +267,8 @@ namespace MvcLiteBlog.Controllers
         /// <returns></returns>
         [Authorize]
         [AjaxExceptionFilter]
-        [HttpGet]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult DeleteAttachment(string id, string fileId)
         {
             bool successful = _postComp.DeleteAttachment(fileId, id);

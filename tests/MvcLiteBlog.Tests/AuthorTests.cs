@@ -121,10 +121,25 @@ namespace MvcLiteBlog.Tests
         public void UnpublishTurnsThePostIntoADraft()
         {
             Publish("Hello");
-            var result = Data<ResultModelWithData<string>>(Get("/Post/Unpublish/hello?title=Hello", "admin"));
+            var result = Data<ResultModelWithData<string>>(Post("/Post/Unpublish/hello", new NameValueCollection { { "title", "Hello" } }));
             Assert.Equal("'Hello' is unpublished", result.Message);
             Assert.Empty(Posts(Get("/")));
             Assert.Equal(result.Data, Manage().Single().FileID);
+        }
+
+        [Fact]
+        public void ChangesAreRefusedByGetOrWithoutTheAntiForgeryToken()
+        {
+            CreateCategory("News");
+            Publish("Hello", categories: News);
+            Assert.Equal("PageNotFound", ViewName(Get("/Post/Unpublish/hello?title=Hello", "admin")));
+            Assert.Throws<HttpAntiForgeryException>(() => Send("POST", "/Post/Unpublish/hello", new NameValueCollection(), "admin", null));
+            foreach (string url in new[] { "/Post/Delete/hello", "/Post/DeleteAttachment/a.txt?fileId=hello", "/Category/Delete/news" })
+            {
+                Assert.Equal("PageNotFound", ViewName(Get(url, "admin")));
+                Assert.False(Data<ResultModel>(Send("POST", url, new NameValueCollection(), "admin", null)).Result);
+            }
+            Assert.Single(Posts(Get("/news")));
         }
 
         [Fact]
@@ -145,7 +160,7 @@ namespace MvcLiteBlog.Tests
         public void DeleteRemovesThePost()
         {
             Publish("Hello");
-            Assert.Equal("'Hello' is deleted", Data<ResultModel>(Get("/Post/Delete/hello", "admin")).Message);
+            Assert.Equal("'Hello' is deleted", Data<ResultModel>(Post("/Post/Delete/hello", new NameValueCollection())).Message);
             Assert.Empty(Manage());
             Assert.Equal("PageNotFound", ViewName(Get("/Post/hello")));
         }

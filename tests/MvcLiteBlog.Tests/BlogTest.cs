@@ -7,6 +7,7 @@ using System.Linq;
 using System.Reflection;
 using System.Security.Principal;
 using System.Web;
+using System.Web.Helpers;
 using System.Web.Mvc;
 using System.Web.Routing;
 using System.Web.Script.Serialization;
@@ -94,13 +95,35 @@ namespace MvcLiteBlog.Tests
             return Send("GET", url, new NameValueCollection(), user, agent);
         }
 
+        /// <summary>
+        /// Posts a form as the author's pages do, with the anti-forgery token that the layout renders
+        /// </summary>
         protected ActionResult Post(string url, NameValueCollection form, string user = "admin")
         {
-            return Send("POST", url, form, user, null);
+            string cookieToken, formToken;
+            Live(user, new HttpCookieCollection(), new NameValueCollection());
+            AntiForgery.GetTokens(null, out cookieToken, out formToken);
+            form.Add("__RequestVerificationToken", formToken);
+            return Send("POST", url, form, user, null, cookies: new HttpCookieCollection { new HttpCookie(AntiForgeryConfig.CookieName, cookieToken) });
         }
 
-        protected ActionResult Send(string method, string url, NameValueCollection form, string user, string agent, HttpFileCollectionBase files = null)
+        /// <summary>
+        /// AntiForgery reads the web host's own HttpContext: one with the request's user, cookies and form
+        /// </summary>
+        private static void Live(string user, HttpCookieCollection cookies, NameValueCollection form)
         {
+            HttpContext.Current = new HttpContext(new HttpRequest(string.Empty, "http://localhost/", string.Empty), new HttpResponse(TextWriter.Null))
+                { User = new GenericPrincipal(new GenericIdentity(user ?? string.Empty), new string[0]) };
+            foreach (string name in cookies)
+                HttpContext.Current.Request.Cookies.Add(cookies[name]);
+            var liveForm = (NameValueCollection)Activator.CreateInstance(typeof(HttpRequest).Assembly.GetType("System.Web.WebROCollection"), true);
+            liveForm.Add(form);
+            typeof(HttpRequest).GetMethod("SetForm", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(HttpContext.Current.Request, new object[] { liveForm });
+        }
+
+        protected ActionResult Send(string method, string url, NameValueCollection form, string user, string agent, HttpFileCollectionBase files = null, HttpCookieCollection cookies = null)
+        {
+            Live(user, cookies = cookies ?? new HttpCookieCollection(), form);
             string[] parts = url.Split('?');
             NameValueCollection query = HttpUtility.ParseQueryString(parts.Length > 1 ? parts[1] : string.Empty);
 
@@ -116,7 +139,7 @@ namespace MvcLiteBlog.Tests
             request.Setup(r => r.Unvalidated.Form).Returns(form);
             request.Setup(r => r.Unvalidated.QueryString).Returns(query);
             request.Setup(r => r.Headers).Returns(new NameValueCollection());
-            request.Setup(r => r.Cookies).Returns(new HttpCookieCollection());
+            request.Setup(r => r.Cookies).Returns(cookies);
             request.Setup(r => r.UserAgent).Returns(agent);
             request.Setup(r => r.UserHostAddress).Returns("10.1.2.3");
             if (files != null)

@@ -48,7 +48,7 @@ namespace MvcLiteBlog.Tests
         public void DeleteRemovesTheCategory()
         {
             CreateCategory("News");
-            Assert.Equal("Category 'News' is deleted", Data<ResultModel>(Get("/Category/Delete/news", "admin")).Message);
+            Assert.Equal("Category 'News' is deleted", Data<ResultModel>(Post("/Category/Delete/news", new NameValueCollection())).Message);
             Assert.Empty(Categories());
         }
 

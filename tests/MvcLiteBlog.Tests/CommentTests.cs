@@ -40,6 +40,8 @@ namespace MvcLiteBlog.Tests
             Assert.Equal("Thank you, your comment awaits moderation", pending.Message);
             Assert.Equal("10.1.2.3", pending.Data.Ip);
             Assert.False(pending.Data.IsApproved);
+            var spoof = new NameValueCollection { { "FileID", "hello" }, { "Name", "Reader" }, { "Text", "Spoof" }, { "IsAuthor", "true" } };
+            Assert.False(Data<ResultModelWithData<Comment>>(Send("POST", "/Comment/Create", spoof, null, null)).Data.IsAuthor);
 
             Assert.True(Comment("Mine", "admin").Data.IsApproved);
             Assert.Equal(new[] { "Mine" }, OnThePost());
@@ -71,12 +73,12 @@ namespace MvcLiteBlog.Tests
             Comment("b");
             string[] ids = Manage().Select(c => c.ID).ToArray();
 
-            Assert.Equal("The comment is approved", Data<ResultModel>(Get("/Comment/Approve/" + ids[0], "admin")).Message);
-            Assert.Equal("The comments are approved", Data<ResultModel>(Get("/Comment/Approve/" + string.Join(",", ids), "admin")).Message);
+            Assert.Equal("The comment is approved", Data<ResultModel>(Post("/Comment/Approve/" + ids[0], new NameValueCollection())).Message);
+            Assert.Equal("The comments are approved", Data<ResultModel>(Post("/Comment/Approve/" + string.Join(",", ids), new NameValueCollection())).Message);
             Assert.Equal(2, OnThePost().Count());
 
-            Assert.Equal("The comment is rejected", Data<ResultModel>(Get("/Comment/Reject/" + ids[0], "admin")).Message);
-            Assert.Equal("The comments are rejected", Data<ResultModel>(Get("/Comment/Reject/" + string.Join(",", ids), "admin")).Message);
+            Assert.Equal("The comment is rejected", Data<ResultModel>(Post("/Comment/Reject/" + ids[0], new NameValueCollection())).Message);
+            Assert.Equal("The comments are rejected", Data<ResultModel>(Post("/Comment/Reject/" + string.Join(",", ids), new NameValueCollection())).Message);
             Assert.Empty(OnThePost());
             Assert.Empty(Model<IEnumerable<Comment>>(Get("/Comment/Widget")));
         }
@@ -89,8 +91,8 @@ namespace MvcLiteBlog.Tests
             Comment("c");
             string[] ids = Manage().Select(c => c.ID).ToArray();
 
-            Assert.Equal("The comment is deleted", Data<ResultModel>(Get("/Comment/Delete/" + ids[0], "admin")).Message);
-            Assert.Equal("The comments are deleted", Data<ResultModel>(Get("/Comment/Delete/" + ids[1] + "," + ids[2], "admin")).Message);
+            Assert.Equal("The comment is deleted", Data<ResultModel>(Post("/Comment/Delete/" + ids[0], new NameValueCollection())).Message);
+            Assert.Equal("The comments are deleted", Data<ResultModel>(Post("/Comment/Delete/" + ids[1] + "," + ids[2], new NameValueCollection())).Message);
             Assert.Empty(Manage());
         }
 
@@ -107,11 +109,16 @@ namespace MvcLiteBlog.Tests
         }
 
         [Fact]
-        public void ModerationNeedsTheAuthor()
+        public void ModerationNeedsTheAuthorAndAPostWithTheAntiForgeryToken()
         {
-            foreach (string url in new[] { "/Comment/Manage", "/Comment/Approve/x", "/Comment/Reject/x", "/Comment/Delete/x" })
-                Assert.IsType<HttpUnauthorizedResult>(Get(url));
-            Assert.IsType<HttpUnauthorizedResult>(Send("POST", "/Comment/Update", new NameValueCollection(), null, null));
+            Assert.IsType<HttpUnauthorizedResult>(Get("/Comment/Manage"));
+            foreach (string url in new[] { "/Comment/Approve/x", "/Comment/Reject/x", "/Comment/Delete/x", "/Comment/Update" })
+                Assert.IsType<HttpUnauthorizedResult>(Post(url, new NameValueCollection(), null));
+            foreach (string url in new[] { "/Comment/Approve/x", "/Comment/Reject/x", "/Comment/Delete/x" })
+            {
+                Assert.Equal("PageNotFound", ViewName(Get(url, "admin")));
+                Assert.False(Data<ResultModel>(Send("POST", url, new NameValueCollection(), "admin", null)).Result);
+            }
         }
     }
 }

@@ -43,7 +43,7 @@ function ComposeViewModel(data) {
         } });
     };
     self.removeDocument = function (document) {
-        $.getJSON(root + 'Post/DeleteAttachment/' + document.Id, { fileId: post.DraftID || post.FileID }, function () {
+        $.post(root + 'Post/DeleteAttachment/' + document.Id, token({ fileId: post.DraftID || post.FileID }), function () {
             self.documents.remove(document);
         });
     };

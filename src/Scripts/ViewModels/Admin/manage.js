@@ -1,3 +1,8 @@
+// The author's changes carry the anti-forgery token that the layout renders
+function token(data) {
+    return $.extend({ __RequestVerificationToken: $('input[name=__RequestVerificationToken]').val() }, data);
+}
+
 // Manage posts: update title and categories in place, unpublish, delete
 function PostsAdminViewModel(posts) {
     var self = this;
@@ -15,10 +20,10 @@ function PostsAdminViewModel(posts) {
         $.post(root + 'Post/Update', { olid: p.FileID, FileID: p.FileID, Title: p.Title, Categories: JSON.stringify(categories) }, show);
     };
     self.unpublish = function (p) {
-        $.getJSON(root + 'Post/Unpublish/' + p.FileID, { title: p.Title }, function () { location.reload(); });
+        $.post(root + 'Post/Unpublish/' + p.FileID, token({ title: p.Title }), function () { location.reload(); });
     };
     self.remove = function (p) {
-        $.getJSON(root + 'Post/Delete/' + p.FileID, function (result) { show(result); self.posts.remove(p); });
+        $.post(root + 'Post/Delete/' + p.FileID, token(), function (result) { show(result); self.posts.remove(p); });
     };
 }
 
@@ -29,7 +34,7 @@ function CommentsAdminViewModel(comments) {
     self.selected = ko.observableArray([]);
     self.message = ko.observable('');
     self.act = function (action) {
-        $.getJSON(root + 'Comment/' + action + '/' + self.selected().join(','), function () { location.reload(); });
+        $.post(root + 'Comment/' + action + '/' + self.selected().join(','), token(), function () { location.reload(); });
     };
     self.update = function (c) {
         $.post(root + 'Comment/Update', { olid: c.ID, ID: c.ID, Name: c.Name, Text: c.Text, FormattedTime: c.FormattedTime }, function (result) {
@@ -51,7 +56,7 @@ function CategoriesAdminViewModel() {
     }
     self.create = function () { $.post(root + 'Category/Create', { Name: self.name() }, load); };
     self.update = function (c) { $.post(root + 'Category/Update', { olid: c.CatID, CatID: c.CatID, Name: c.Name, Order: c.Order }, load); };
-    self.remove = function (c) { $.getJSON(root + 'Category/Delete/' + c.CatID, load); };
+    self.remove = function (c) { $.post(root + 'Category/Delete/' + c.CatID, token(), load); };
     self.up = function (c) {
         var list = self.categories().slice(), i = list.indexOf(c);
         if (i > 0) list.splice(i - 1, 0, list.splice(i, 1)[0]);

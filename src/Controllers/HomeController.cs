@@ -75,7 +75,7 @@ namespace MvcLiteBlog.Controllers
         /// Displays the index page
         /// </summary>
         [CrawlerFilterForPosts, HttpGet]
-        public new ActionResult Index() {
+        public ActionResult Index() {
             List<PostInfo> posts = _blogComponent.GetDefaultPosts();
 
             var p = new List<Post>();

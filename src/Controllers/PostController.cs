@@ -298,7 +298,7 @@ namespace MvcLiteBlog.Controllers
             post.Author = User.Identity.Name;
         }
 
-        public new ActionResult Widget()
+        public ActionResult Widget()
         {
             // get the stat from the app
             var stat = ControllerContext.HttpContext.Application["Stat"] as Stat;

@@ -34,13 +34,13 @@ namespace MvcLiteBlog.Models
             var request = controllerContext.HttpContext.Request;
             var strJsonCategories = request.Form.Get("Categories");
             var serializer = new JavaScriptSerializer();
-            ((Post)draftPost).Categories = (List<Category>)serializer.Deserialize(strJsonCategories, typeof(List<Category>));
+            draftPost.Categories = (List<Category>)serializer.Deserialize(strJsonCategories, typeof(List<Category>));
             // OldCategories are read from their own field, separate from the current Categories.
             var strJsonOldCategories = request.Form.Get("OldCategories");
             draftPost.OldCategories = (List<Category>)serializer.Deserialize(strJsonOldCategories, typeof(List<Category>));
 
             var strJsonDocuments = request.Form.Get("Documents");
-            ((Post)draftPost).Documents = (List<Document>)serializer.Deserialize(strJsonDocuments, typeof(List<Document>));
+            draftPost.Documents = (List<Document>)serializer.Deserialize(strJsonDocuments, typeof(List<Document>));
 
             return draftPost;
         }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Web.Mvc;
 using System.Web.Script.Serialization;
 using LiteBlog.Common.Entities;
@@ -27,7 +28,7 @@ namespace MvcLiteBlog.Models
             var serializer = new JavaScriptSerializer();
             // A missing field gives a null string. What Deserialize does then is up to the
             // library.
-            postInfo.Categories = (System.Collections.Generic.List<Category>)serializer.Deserialize(strJsonCategories, typeof(System.Collections.Generic.List<Category>));
+            postInfo.Categories = (List<Category>)serializer.Deserialize(strJsonCategories, typeof(List<Category>));
 
             return postInfo;
         }

@@ -20,7 +20,7 @@ namespace MvcLiteBlog.Helpers
             // GetFileName drops any client-side directory part, so only the bare name decides
             // where the file lands.
             var fileName = Path.GetFileName(uploadedFile.FileName);
-            var dirName = Path.GetFileNameWithoutExtension(fileName);
+            var nameWithoutExtension = Path.GetFileNameWithoutExtension(fileName);
             var extension = Path.GetExtension(fileName);
             var path = string.Format("{0}\\{1}", target, fileName);
 
@@ -32,7 +32,7 @@ namespace MvcLiteBlog.Helpers
                 do
                 {
                     count++;
-                    fileName = string.Format("{0}-{1}{2}", dirName, count, extension);
+                    fileName = string.Format("{0}-{1}{2}", nameWithoutExtension, count, extension);
                     path = string.Format("{0}\\{1}", target, fileName);
                 } while (File.Exists(path));
             }

@@ -154,29 +154,29 @@ namespace MvcLiteBlog.Startup
             BundleTable.Bundles.Add(frameworkBundle);
 
             // knockout viewmodel
-            var knockoutBundle = new ScriptBundle("~/bundles/knockout/public");
-            knockoutBundle.IncludeDirectory("~/Scripts/ViewModels/Public", "*.js");
-            BundleTable.Bundles.Add(knockoutBundle);
+            var publicKnockoutBundle = new ScriptBundle("~/bundles/knockout/public");
+            publicKnockoutBundle.IncludeDirectory("~/Scripts/ViewModels/Public", "*.js");
+            BundleTable.Bundles.Add(publicKnockoutBundle);
 
             // knockout viewmodel
-            var knockoutBundle2 = new ScriptBundle("~/bundles/knockout/admin");
-            knockoutBundle2.IncludeDirectory("~/Scripts/ViewModels/Admin", "*.js");
-            BundleTable.Bundles.Add(knockoutBundle2);
+            var adminKnockoutBundle = new ScriptBundle("~/bundles/knockout/admin");
+            adminKnockoutBundle.IncludeDirectory("~/Scripts/ViewModels/Admin", "*.js");
+            BundleTable.Bundles.Add(adminKnockoutBundle);
             
             // utilities
-            var utilBundle = new ScriptBundle("~/bundles/utilities/public");
-            utilBundle.IncludeDirectory("~/Scripts/Utilities/Public", "*.js");
-            BundleTable.Bundles.Add(utilBundle);
+            var publicUtilBundle = new ScriptBundle("~/bundles/utilities/public");
+            publicUtilBundle.IncludeDirectory("~/Scripts/Utilities/Public", "*.js");
+            BundleTable.Bundles.Add(publicUtilBundle);
 
             // utilities
-            var utilBundle2 = new ScriptBundle("~/bundles/utilities/admin");
-            utilBundle2.IncludeDirectory("~/Scripts/Utilities/Admin", "*.js");
-            BundleTable.Bundles.Add(utilBundle2);
+            var adminUtilBundle = new ScriptBundle("~/bundles/utilities/admin");
+            adminUtilBundle.IncludeDirectory("~/Scripts/Utilities/Admin", "*.js");
+            BundleTable.Bundles.Add(adminUtilBundle);
             
             // jqueryui
-            var jquerBundle = new StyleBundle("~/bundles/jqueryui")
+            var jqueryUiBundle = new StyleBundle("~/bundles/jqueryui")
                 .Include("~/Content/start/jquery-ui-1.10.3.custom.css");
-            BundleTable.Bundles.Add(jquerBundle);
+            BundleTable.Bundles.Add(jqueryUiBundle);
 
             // common style sheet
             var commonStyle = new StyleBundle("~/bundles/common")

@@ -141,27 +141,22 @@ namespace MvcLiteBlog.Helpers
         internal static String GetSkin()
         {
             var skin = String.Empty;
-            HttpRequest request;
-            HttpCookie cookie;
             if (HttpContext.Current != null)
             {
-                request = HttpContext.Current.Request;
+                var request = HttpContext.Current.Request;
                 if (request != null && request.Cookies != null)
                 {
-                    cookie = request.Cookies["Skin"];
+                    var cookie = request.Cookies["Skin"];
                     if (cookie != null)
                     {
                         skin = cookie.Value;
                     }
                 }
             }
-            // The settings component is created on every call, even when the cookie already
-            // supplied the skin. Only Load() is skipped.
-            var compSettings = new LiteBlog.Components.SettingsComp();
 
             if (String.IsNullOrEmpty(skin))
             {
-                skin = compSettings.Load().Skin;
+                skin = new LiteBlog.Components.SettingsComp().Load().Skin;
             }
 
             return skin;

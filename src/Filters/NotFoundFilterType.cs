@@ -12,10 +12,7 @@ namespace MvcLiteBlog.Filters
         Category,
         Post
     }
-}
 
-namespace MvcLiteBlog.Filters
-{
     /// <summary>
     /// Shows the not-found page when the post, category or month of the route does not exist.
     /// A found post leaves its id in RouteData "id2", a found category its name in "categoryName".

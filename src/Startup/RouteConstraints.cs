@@ -58,9 +58,7 @@ namespace MvcLiteBlog.Startup {
             return true;
         }
     }
-}
 
-namespace MvcLiteBlog.Startup {
     /// <summary>
     /// Category route constraint: the id must be an existing category
     /// </summary>
